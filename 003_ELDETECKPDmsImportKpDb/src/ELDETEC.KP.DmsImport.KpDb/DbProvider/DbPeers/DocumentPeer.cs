@@ -44,7 +44,7 @@ namespace ELDETEC.KP.DmsImport.KpDb.DbPeers
             {
                 while (reader.Read())
                 {
-                    return ((int)reader["MAILS_COUNT"] > 0);                    
+                    return (Convert.ToInt32(reader["MAILS_COUNT"]) > 0);                    
                 }
             }            
             throw ServiceException.ProcessException(new Exception("Nie udało się pobrać liczby maili z tabeli dokumenty."));
