@@ -15,19 +15,13 @@ namespace KP.Tests
         private readonly string installDir = Firebird.NewFolder();
         private readonly string dbFile;
 
-        static DmsTests()
-        {
-            // Rejestr Mono (HKLM) testów we własnym folderze, nigdy rejestr maszyny.
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Firebird.NewFolder());
-        }
-
         public DmsTests()
         {
             foreach (string name in new[] { "_kpInstallDir", "_kpTempDir" })
             {
                 typeof(Fs).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
-            Registry.LocalMachine.CreateSubKey(InstallerKey).SetValue("InstallLocation", installDir);
+            TestRegistry.Key(InstallerKey).SetValue("InstallLocation", installDir);
             File.Copy("KPDMSClient.dll", Path.Combine(installDir, "KPDMSClient.dll"));
             dbFile = Path.Combine(installDir, "kp.fdb");
             File.WriteAllText(dbFile, "");
