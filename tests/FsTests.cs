@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ELDETEC.KP.DmsImport.KpDb.DbObjects;
@@ -39,6 +40,14 @@ namespace KP.Tests
             Assert.Matches(@"KP_\d\d\.\d\d\.\d{4}_\d{6}\.fdb$", copy);
             Assert.Equal("baza", File.ReadAllText(copy));
             Assert.Contains("Brak pliku", Assert.Throws<Exception>(() => new Fs().BackupFile(file + ".brak")).Message);
+
+            // Data z ukośnikami (12/11/2026) nie może wskazywać folderu w nazwie kopii.
+            string mails = Path.Combine(folder, "KPMails.fdb");
+            File.WriteAllText(mails, "maile");
+            CultureInfo polish = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try { new Fs().BackupFile(mails); } finally { CultureInfo.CurrentCulture = polish; }
+            Assert.Equal("maile", File.ReadAllText(Assert.Single(Directory.GetFiles(folder, "KPMails_*.fdb"))));
         }
     }
 }

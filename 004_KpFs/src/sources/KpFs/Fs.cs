@@ -208,12 +208,12 @@ namespace ELDETEC.KP.DmsImport.KpFs
 		}
 
 		/// <summary>
-		/// Funkcja zwraca obecną datę i czas (bez znaków "-" i ":"), poprzedzone znakiem "_", które mogą być używane np. do nazw plików.
+		/// Funkcja zwraca obecną datę i czas (bez znaków "-", "/" i ":"), poprzedzone znakiem "_", które mogą być używane np. do nazw plików.
 		/// </summary>
 		/// <returns>Data i czas poprzedzone znakiem "_" i rozdzielone znakiem "_"</returns>
 		public static string GetFileTimeStamp()
 		{
-			return "_" + DateTime.Now.ToShortDateString().Replace("-", "") + "_" + DateTime.Now.ToLongTimeString().Replace(":", "");
+			return "_" + DateTime.Now.ToShortDateString().Replace("-", "").Replace("/", "") + "_" + DateTime.Now.ToLongTimeString().Replace(":", "");
 		}
 
 		/// <summary>
