@@ -89,6 +89,7 @@ namespace KP.Tests
             var mailDb = new MailDb();
             mailDb.Initialize(Firebird.Server, mailsFile, Firebird.User, Firebird.Password);
             string path = Path.Combine(folder, "mail.msg");
+            File.WriteAllBytes(path, new byte[2000]);
 
             mailDb.SaveMailToFile(5, path);
 

@@ -70,7 +70,7 @@ namespace ELDETEC.KP.DmsImport.KpDb.DbPeers
 
             // The last buffer...
             if (bytesRead > 0)
-                bw.Write(chunk, 0, (int)bytesRead - 1);
+                bw.Write(chunk, 0, (int)bytesRead);
 
             bw.Flush();            
 
@@ -81,7 +81,7 @@ namespace ELDETEC.KP.DmsImport.KpDb.DbPeers
                 logger.Trace(String.Format("Dekompresja i zapisywanie maila z bazy danych do pliku: {0}.", filePath));
                 zip.Password = "<ZIP_PASSWORD>";
                 ZipEntry entry = zip[0];            
-                fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
+                fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                 entry.Extract(fs);
                 fs.Close();
                 logger.Trace("Zapisano maila z bazy danych do pliku.");
