@@ -16,13 +16,13 @@ namespace ELDETEC.KP.DmsImport.KpFs
 	{
 		//Instancja klasy służąca do logowania informacji
 		static Logger logger = LogManager.GetCurrentClassLogger();
-		//Ścieżka do katalogu z programem Knowledge Point.
+		//Ścieżka do katalogu z programem Kancelaria Prawna.
 		private static string _kpInstallDir;
 		//Ścieżka do katalogu z plikami konfiguracyjnymi KP.
 		private static string _kpTempDir;
 
 		/// <summary>
-		/// Właściwość zawierająca ścieżkę do katalogu z programem Knowledge Point. W przypadku nie ustawienia wartości, jest ona pobierana z rejestru.
+		/// Właściwość zawierająca ścieżkę do katalogu z programem Kancelaria Prawna. W przypadku nie ustawienia wartości, jest ona pobierana z rejestru.
 		/// </summary>
 		public static string KPInstallDir
 		{
@@ -169,13 +169,13 @@ namespace ELDETEC.KP.DmsImport.KpFs
         public Document CheckFile(Document doc)
 		{
 			var filePath = Path.Combine(doc.Localization, doc.FileName);
-		    var isValid = 0;
+		    var errorType = 0;
 
 			//Sprawdzenie czy istnieje
 			if (!File.Exists(filePath))
 			{
 				//Wystąpił problem z isteniem pliku
-                isValid = 1;
+                errorType = 1;
 			}
 			else
 			{
@@ -183,10 +183,10 @@ namespace ELDETEC.KP.DmsImport.KpFs
 				if (!fileAccess(filePath))
 				{
 					//Wystąpił problem z dostępem do systemu plików
-                    isValid = 2;
+                    errorType = 2;
 				}
 			}
-            doc.ErrorType = isValid;
+            doc.ErrorType = errorType;
 		    return doc;
 		}
  

@@ -1110,7 +1110,7 @@ namespace KPOTAddin
                 string docName = _book.Name;
                 string docFilePath = _book.FullName;
 
-                object xlXMLSS = binFilePath;
+                object targetFilepath = binFilePath;
                 object fileFormat = _book.FileFormat;
                 object password = "";
                 object writeResPassword = "";
@@ -1122,7 +1122,7 @@ namespace KPOTAddin
                 object textcodePage = null;
                 object textVisualLayout = null;
 
-                _book.SaveAs(xlXMLSS, fileFormat, password, writeResPassword, readOnlyRecommended, createBackup, accessMode, conflictResolution, addToMru, textcodePage, textVisualLayout);
+                _book.SaveAs(targetFilepath, fileFormat, password, writeResPassword, readOnlyRecommended, createBackup, accessMode, conflictResolution, addToMru, textcodePage, textVisualLayout);
                     
                 saveWordExcelDatFile(datFilePath, docFilePath, docName);
 

@@ -20,7 +20,7 @@ namespace ELDETEC.KP.DmsImport.KpDb.DbPeers
         public void SaveMailToFile(int documentId, string filePath)
         {
             logger.Trace("Zapisywanie maila z bazy danych do pliku.");
-            int cont = 0;
+            int count = 0;
             using (FbDataReader reader = ExecuteQuery(
                 String.Format("select ENTRY_ID, MSG_FILE from OUTLOOK_MAILS where ID_DOKUMENTU = {0}",
                 documentId
@@ -29,8 +29,8 @@ namespace ELDETEC.KP.DmsImport.KpDb.DbPeers
             {
                 while (reader.Read())
                 {
-                    cont++;
-                    if (cont > 1)
+                    count++;
+                    if (count > 1)
                     {
                         throw ServiceException.ProcessException(
                             new Exception("Błąd podczas pobierania maila z bazy danych. Więcej niż 1 mail o podanym id dokumentu."));
@@ -39,7 +39,7 @@ namespace ELDETEC.KP.DmsImport.KpDb.DbPeers
                     SaveFromReaderToFile(reader, filePath);
                 }
             }
-            if (cont == 0)
+            if (count == 0)
             {
                 throw ServiceException.ProcessException(
                             new Exception("Błąd podczas pobierania maila z bazy danych. Brak maila o podanym id dokumentu."));
